@@ -4,7 +4,7 @@ using System.Net;
 using System.Windows.Forms;
 using AsideBarPlugins.Resources;
 using AsideBarPluginsAPI;
-using Imagine;
+using taltetix.Imagine;
 
 namespace AsideBarPlugins
 {

@@ -7,6 +7,7 @@ using System.Drawing.Drawing2D;
 using taltetix.APIWrap;
 using taltetix.Imagine;
 using Imagine = taltetix.Imagine;
+using Point = System.Drawing.Point;
 
 using AsideBarPlugins.Resources;
 using AsideBarPluginsAPI;
