@@ -1,0 +1,96 @@
+// Stand-in for the AsideBar host, which can't be had: it loads the plugin assemblies in its folder
+// (or the paths given as arguments) and runs their plugins in one bar window, as the host does.
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AsideBarPluginsAPI;
+
+namespace AsideBar
+{
+	static class Program
+	{
+		[STAThread]
+		static void Main(string[] args)
+		{
+			// at the screen's top left, so that the plugins' settings forms open over their paintboxes
+			var form = new Form { Text = "AsideBar", ClientSize = new Size(200 + SystemInformation.VerticalScrollBarWidth, 700), StartPosition = FormStartPosition.Manual };
+			var bar = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true, BackColor = Theme.Default.clBack };
+			form.Controls.Add(bar);
+			var tips = new ToolTip();
+			var paintboxes = new System.Collections.Generic.Dictionary<AsideBarPlugin, PictureBox>();
+			var files = args.Length > 0 ? args : Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll");
+
+			foreach (var file in files.OrderBy(f => Path.GetFileName(f)))
+				foreach (var plugin in Create(file))
+				{
+					var header = new Label { Text = plugin.Name, Width = 200, Margin = Padding.Empty, BackColor = Theme.Default.clBorder, ForeColor = Theme.Default.clText };
+					var paintbox = new PictureBox { Width = 200, Margin = Padding.Empty, Visible = false };
+					var active = new ToolStripMenuItem("Active") { CheckOnClick = true, Checked = plugin.Active };
+					tips.SetToolTip(header, plugin.Description);
+					header.Click += (s, e) => plugin.Configure();
+					header.ContextMenuStrip = new ContextMenuStrip();
+					header.ContextMenuStrip.Items.Add(active);
+					active.CheckedChanged += (s, e) =>
+					{
+						plugin.Active = active.Checked;
+						paintbox.Visible = active.Checked;
+						if (active.Checked && !paintboxes.ContainsKey(plugin))
+							Start(plugin, paintbox, bar.Font, paintboxes);
+					};
+					bar.Controls.Add(header);
+					bar.Controls.Add(paintbox);
+					if (plugin.Active)
+						form.Load += (s, e) => Start(plugin, paintbox, bar.Font, paintboxes);
+				}
+
+			int seconds = 0;
+			var timer = new Timer { Interval = 1000, Enabled = true };
+			timer.Tick += (s, e) =>
+			{
+				seconds++;
+				foreach (var pair in paintboxes.Where(p => p.Key.Active && seconds % Math.Max(1, (int)p.Key.UpdateInterval) == 0).ToList())
+					Run(() => pair.Key.Draw(pair.Value, Theme.Default, bar.Font));
+			};
+			Application.Run(form);
+		}
+
+		static AsideBarPlugin[] Create(string file)
+		{
+			try
+			{
+				return Assembly.LoadFrom(file).GetTypes()
+					.Where(t => t.IsPublic && !t.IsAbstract && typeof(AsideBarPlugin).IsAssignableFrom(t)
+						&& t.IsDefined(typeof(AsideBarPluginMarkerAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)
+					.Select(t => (AsideBarPlugin)Activator.CreateInstance(t)).ToArray();
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine("{0}: {1}", Path.GetFileName(file), e.GetBaseException().Message);
+				return new AsideBarPlugin[0];
+			}
+		}
+
+		static void Start(AsideBarPlugin plugin, PictureBox paintbox, Font font, System.Collections.Generic.Dictionary<AsideBarPlugin, PictureBox> paintboxes)
+		{
+			paintboxes[plugin] = paintbox;
+			paintbox.Visible = true;
+			Run(() => plugin.Initialize(paintbox, Theme.Default, font));
+			Run(() => plugin.Draw(paintbox, Theme.Default, font));
+		}
+
+		static void Run(Action action)
+		{
+			try
+			{
+				action();
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine(e.GetBaseException());
+			}
+		}
+	}
+}
