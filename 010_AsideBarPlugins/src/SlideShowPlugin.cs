@@ -45,6 +45,11 @@ namespace AsideBarPlugins
             descr = Resources.Strings.Description;
             rnd = new Random((int)(DateTime.Now.Ticks % int.MaxValue));
             string tmp = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            if (tmp.Length == 0)
+            {
+                DefaultFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+                return;
+            }
             var dinfo = new DirectoryInfo(tmp);
             DefaultFolder = Path.Combine(dinfo.Parent.FullName, @"Web\Wallpaper");
         }

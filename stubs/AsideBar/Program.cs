@@ -54,6 +54,7 @@ namespace AsideBar
 				foreach (var pair in paintboxes.Where(p => p.Key.Active && seconds % Math.Max(1, (int)p.Key.UpdateInterval) == 0).ToList())
 					Run(() => pair.Key.Draw(pair.Value, Theme.Default, bar.Font));
 			};
+			Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception);
 			Application.Run(form);
 		}
 
