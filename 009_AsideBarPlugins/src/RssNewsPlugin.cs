@@ -111,7 +111,7 @@ namespace AsideBarPlugins
             {
 				var result = e.Result;
 				result = result.Substring(result.IndexOf("<item>"));
-				result = result.Substring(0, result.IndexOf("</channel>"));
+				result = result.Substring(0, result.LastIndexOf("</item>"));
 
 				var entries = result.Split(new []{ "</item>" }, StringSplitOptions.RemoveEmptyEntries);
 				var entry = entries[rnd.Next(entries.Length)];
