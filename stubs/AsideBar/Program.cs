@@ -27,7 +27,7 @@ namespace AsideBar
 				foreach (var plugin in Create(file))
 				{
 					var header = new Label { Text = plugin.Name, Width = 200, Margin = Padding.Empty, BackColor = Theme.Default.clBorder, ForeColor = Theme.Default.clText };
-					var paintbox = new PictureBox { Width = 200, Margin = Padding.Empty, Visible = false };
+					var paintbox = new PictureBox { Width = 200, Margin = Padding.Empty, Visible = false, BackColor = Color.Transparent };
 					var active = new ToolStripMenuItem("Active") { CheckOnClick = true, Checked = plugin.Active };
 					tips.SetToolTip(header, plugin.Description);
 					header.Click += (s, e) => plugin.Configure();
@@ -54,6 +54,7 @@ namespace AsideBar
 				foreach (var pair in paintboxes.Where(p => p.Key.Active && seconds % Math.Max(1, (int)p.Key.UpdateInterval) == 0).ToList())
 					Run(() => pair.Key.Draw(pair.Value, Theme.Default, bar.Font));
 			};
+			Application.AddMessageFilter(new WheelUnderPointer());
 			Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception);
 			Application.Run(form);
 		}
@@ -92,6 +93,26 @@ namespace AsideBar
 			{
 				Console.Error.WriteLine(e.GetBaseException());
 			}
+		}
+	}
+
+	// Windows sends the mouse wheel to the control under the pointer and then to its parents, as the plugins expect;
+	// Mono sends it to the form
+	class WheelUnderPointer : IMessageFilter
+	{
+		public bool PreFilterMessage(ref Message m)
+		{
+			const int WM_MOUSEWHEEL = 0x020A;
+			Control target = m.Msg == WM_MOUSEWHEEL ? Control.FromHandle(m.HWnd) : null, child = target;
+			if (target == null)
+				return false;
+			while ((child = child.GetChildAtPoint(child.PointToClient(Cursor.Position))) != null)
+				target = child;
+			var position = target.PointToClient(Cursor.Position);
+			var e = new MouseEventArgs(MouseButtons.None, 0, position.X, position.Y, (short)((long)m.WParam >> 16));
+			for (; target != null; target = target.Parent)
+				typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { e });
+			return true;
 		}
 	}
 }

@@ -58,7 +58,7 @@ namespace AsideBarPluginsAPI
 
 		public virtual ushort UpdateInterval
 		{
-			get { return ushort.Parse(GetProperty("UpdateInterval", "10")); }
+			get { return ushort.Parse(GetProperty("UpdateInterval", "1")); }
 			set { SetProperty("UpdateInterval", value.ToString()); }
 		}
 
