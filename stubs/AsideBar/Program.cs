@@ -1,6 +1,7 @@
 // Stand-in for the AsideBar host, which can't be had: it loads the plugin assemblies in its folder
 // (or the paths given as arguments) and runs their plugins in one bar window, as the host does.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -12,6 +13,9 @@ namespace AsideBar
 {
 	static class Program
 	{
+		// the paintbox of each plugin that has been started
+		static readonly Dictionary<AsideBarPlugin, PictureBox> paintboxes = new Dictionary<AsideBarPlugin, PictureBox>();
+
 		[STAThread]
 		static void Main(string[] args)
 		{
@@ -20,7 +24,6 @@ namespace AsideBar
 			var bar = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true, BackColor = Theme.Default.clBack };
 			form.Controls.Add(bar);
 			var tips = new ToolTip();
-			var paintboxes = new System.Collections.Generic.Dictionary<AsideBarPlugin, PictureBox>();
 			var files = args.Length > 0 ? args : Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll");
 
 			foreach (var file in files.OrderBy(f => Path.GetFileName(f)))
@@ -38,12 +41,12 @@ namespace AsideBar
 						plugin.Active = active.Checked;
 						paintbox.Visible = active.Checked;
 						if (active.Checked && !paintboxes.ContainsKey(plugin))
-							Start(plugin, paintbox, bar.Font, paintboxes);
+							Start(plugin, paintbox, bar.Font);
 					};
 					bar.Controls.Add(header);
 					bar.Controls.Add(paintbox);
 					if (plugin.Active)
-						form.Load += (s, e) => Start(plugin, paintbox, bar.Font, paintboxes);
+						form.Load += (s, e) => Start(plugin, paintbox, bar.Font);
 				}
 
 			int seconds = 0;
@@ -75,7 +78,7 @@ namespace AsideBar
 			}
 		}
 
-		static void Start(AsideBarPlugin plugin, PictureBox paintbox, Font font, System.Collections.Generic.Dictionary<AsideBarPlugin, PictureBox> paintboxes)
+		static void Start(AsideBarPlugin plugin, PictureBox paintbox, Font font)
 		{
 			paintboxes[plugin] = paintbox;
 			paintbox.Visible = true;
