@@ -27,6 +27,7 @@ namespace AsideBar.Tests
 
 		static Host()
 		{
+			Directory.CreateDirectory(Temp);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Temp, "config"));
 			server.Start();
 			new Thread(Serve) { IsBackground = true }.Start();
