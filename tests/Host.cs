@@ -93,11 +93,6 @@ namespace AsideBar.Tests
 			return plugin;
 		}
 
-		public static void Draw(AsideBarPlugin plugin)
-		{
-			plugin.Draw(Get<PictureBox>(plugin, "OriginPaintbox"), Theme.Default, Font);
-		}
-
 		// Runs the message loop until the condition holds, as the host's loop does for downloads
 		public static void WaitFor(Func<bool> condition)
 		{

@@ -192,7 +192,7 @@ namespace AsideBar.Tests
 			var paintbox = Host.Get<PictureBox>(rss, "OriginPaintbox");
 			var old = paintbox.Image;
 			rss.Url = url;
-			Host.Draw(rss);
+			rss.Draw(paintbox, Theme.Default, Host.Font);
 			Host.WaitFor(() => paintbox.Image != old);
 			return paintbox.Image;
 		}

@@ -103,6 +103,8 @@ namespace AsideBar
 	// Mono sends it to the form
 	class WheelUnderPointer : IMessageFilter
 	{
+		static readonly MethodInfo OnMouseWheel = typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance);
+
 		public bool PreFilterMessage(ref Message m)
 		{
 			const int WM_MOUSEWHEEL = 0x020A;
@@ -114,7 +116,7 @@ namespace AsideBar
 			var position = target.PointToClient(Cursor.Position);
 			var e = new MouseEventArgs(MouseButtons.None, 0, position.X, position.Y, (short)((long)m.WParam >> 16));
 			for (; target != null; target = target.Parent)
-				typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { e });
+				OnMouseWheel.Invoke(target, new object[] { e });
 			return true;
 		}
 	}
