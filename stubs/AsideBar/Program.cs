@@ -108,7 +108,7 @@ namespace AsideBar
 		public bool PreFilterMessage(ref Message m)
 		{
 			const int WM_MOUSEWHEEL = 0x020A;
-			Control target = m.Msg == WM_MOUSEWHEEL ? Control.FromHandle(m.HWnd) : null, child = target;
+			Control target = m.Msg == WM_MOUSEWHEEL ? Control.FromHandle(m.HWnd)?.TopLevelControl : null, child = target;
 			if (target == null)
 				return false;
 			while ((child = child.GetChildAtPoint(child.PointToClient(Cursor.Position))) != null)
