@@ -130,6 +130,8 @@ namespace AsideBar.Tests
 
 			mapl.Configure();
 			var form = Host.Get<Form>(mapl, "configForm");
+			var close = form.Controls.OfType<Button>().Single();
+			Assert.All(form.Controls.Cast<Control>().Where(c => c != close), c => Assert.True(c.Bottom <= close.Top, c.Text));
 			var combos = form.Controls.OfType<ComboBox>().ToList();
 			combos.Single(c => c.Items.Contains((byte)5)).SelectedItem = (byte)5;
 			Assert.Equal(row * 5, paintbox.Height);
@@ -137,7 +139,7 @@ namespace AsideBar.Tests
 			Assert.Equal((Host.Font.Height * 2 + 2) * 5, paintbox.Height);
 			form.Controls.OfType<CheckBox>().Last(c => c.Checked).Checked = false; // priority
 			combos.Single(c => c.Items.Contains((ushort)60)).SelectedItem = (ushort)60;
-			form.Controls.OfType<Button>().Single().PerformClick();
+			close.PerformClick();
 			Assert.True(form.IsDisposed);
 
 			var again = Host.Start<MostActiveProcessListPlugin>();

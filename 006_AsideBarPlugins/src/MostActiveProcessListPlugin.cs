@@ -323,7 +323,7 @@ namespace AsideBarPlugins
 			frm.Controls.Add(label);
 
 			if (cbShowVM.Bottom > btnClose.Top)
-				frm.Height = lblCount.Height + ddlCount.Height + cbShowVM.Height + cbShowPriority.Height + btnClose.Height + (frm.IsGlassEnabled ? 28 : 8);
+				frm.Height = label.Height + ddlTime.Height + lblCount.Height + ddlCount.Height + cbShowVM.Height + cbShowPriority.Height + btnClose.Height + (frm.IsGlassEnabled ? 28 : 8);
 
 			frm.Show();
 		}
