@@ -65,6 +65,12 @@ namespace AsideBar.Tests
 			var destination = Filled(3, 1, Color.Black);
 			sprite.DrawTo(destination, 1, 0);
 			Assert.Equal(new[] { Color.Black, Color.Black, Color.White }, new[] { destination.ColorPoints[0, 0], destination.ColorPoints[2, 0], destination.ColorPoints[1, 0] });
+
+			// half outside the destination, on either side: only the part inside is drawn
+			var edge = Row(Color.Black, Color.White);
+			edge.DrawTo(destination, -1, 0);
+			edge.DrawTo(destination, 2, 0);
+			Assert.Equal(new[] { Color.White, Color.White, Color.Black }, new[] { destination.ColorPoints[0, 0], destination.ColorPoints[1, 0], destination.ColorPoints[2, 0] });
 		}
 	}
 
@@ -106,13 +112,21 @@ namespace AsideBar.Tests
 			new BlurFilter().Apply(picture);
 			Assert.Equal(Rgb(10, 10, 10), picture.ColorPoints[2, 2]);
 			Assert.Equal(Rgb(10, 10, 10), picture.ColorPoints[1, 1]);
+			Assert.Equal(Rgb(10, 10, 10), picture.ColorPoints[3, 3]);
+
+			// in a region from the corner: the corner is blurred, and nothing right of the region is
+			picture = PictureTests.Filled(5, 5, Color.Black);
+			picture.ColorPoints[0, 0] = Rgb(40, 40, 40);
+			picture.ColorPoints[2, 2] = Rgb(90, 90, 90);
+			new BlurFilter().Apply(0, 0, 2, 5, picture);
+			Assert.Equal(new[] { Rgb(10, 10, 10), Rgb(90, 90, 90) }, new[] { picture.ColorPoints[0, 0], picture.ColorPoints[2, 2] });
 
 			var filter = new BlackWhiteBlurFilter();
 			var red = Rgb(255, 0, 0);
 			Assert.Equal(Color.White, filter.GetMostIntensiveColor(red, Color.White, Color.White, Color.Black));
 			Assert.Equal(red, filter.GetMostIntensiveColor(red, Color.White, Color.Black));
 			Assert.Equal(red, filter.GetMostIntensiveColor(red, Color.White, Color.White));
-			picture = PictureTests.Filled(5, 5, Color.White);
+			picture = PictureTests.Filled(4, 4, Color.White); // (2, 2) is the last pixel inside the edges
 			picture.ColorPoints[2, 2] = picture.ColorPoints[1, 1] = picture.ColorPoints[2, 1] = picture.ColorPoints[3, 1] = Color.Black;
 			filter.Apply(picture);
 			Assert.Equal(Color.White, picture.ColorPoints[2, 2]);
@@ -220,6 +234,9 @@ namespace AsideBar.Tests
 			animated.Tick();
 			Assert.Equal(0, animated.CurrentFrameIndex);
 			Assert.Equal(0f, animated.Location.X);
+			var destination = PictureTests.Filled(1, 1, Color.Transparent);
+			animated.DrawTo(frames[1], destination, 0, 0);
+			Assert.Equal(Color.Black, destination.ColorPoints[0, 0]);
 			Assert.False(new Sprite(SpriteType.Static, MovementType.Front, true, 0, 0, frames).Tick());
 		}
 

@@ -192,8 +192,6 @@ namespace taltetix.Imagine
 					return;
 
 				Color[,] colors = (Color[,])picture.ColorPoints.Clone();
-				sx = (sx == 0) ? 1 : sx;
-				sy = (sy == 0) ? 1 : sy;
 				int x = sx;
 				int y = sy;
 
@@ -266,8 +264,10 @@ namespace taltetix.Imagine
 						}
 					}
 
-				fx = picture.Width - 2;
-				fy = picture.Height - 2;
+				sx = (sx == 0) ? 1 : sx;
+				sy = (sy == 0) ? 1 : sy;
+				fx = (fx == picture.Width) ? fx - 1 : fx;
+				fy = (fy == picture.Height) ? fy - 1 : fy;
 				for (x = sx; x < fx; x++)
 					for (y = sy; y < fy; y++)
 						picture.ColorPoints[x, y] = Color.GetMiddleColor(colors[x - 1, y - 1], colors[x, y - 1], colors[x + 1, y - 1],

@@ -209,8 +209,8 @@ namespace taltetix.Imagine
             if (destination == null)
                 return;
 
-            for (int yy = 0; yy < Height; yy++)
-                for (int xx = 0; xx < Width; xx++)
+            for (int yy = Math.Max(0, -y); yy < Math.Min(Height, destination.Height - y); yy++)
+                for (int xx = Math.Max(0, -x); xx < Math.Min(Width, destination.Width - x); xx++)
                     if (ColorPoints[xx, yy] != transparency)
                         destination.ColorPoints[x + xx, y + yy] = ColorPoints[xx, yy];
         }
@@ -240,11 +240,13 @@ namespace taltetix.Imagine
         /// <param name="location">Location</param>
         public virtual void DrawTo(Picture destination, Area location)
         {
-            Bitmap bitmap = (Bitmap)destination;
+            Bitmap bitmap = (Bitmap)destination, image = this;
             Graphics gr = Graphics.FromImage(bitmap);
-            gr.DrawImage(this, location.X, location.Y, location.Width, location.Height);
+            gr.DrawImage(image, location.X, location.Y, location.Width, location.Height);
             gr.Dispose();
             destination.Set((Picture)bitmap);
+            image.Dispose();
+            bitmap.Dispose();
         }
         /// <summary>
         /// Draw this picture to another picture
@@ -254,14 +256,16 @@ namespace taltetix.Imagine
         /// <param name="sourceLocation">Source location</param>
         public virtual void DrawTo(Picture destination, Area targetLocation, Area sourceLocation)
         {
-            Bitmap bitmap = (Bitmap)destination;
+            Bitmap bitmap = (Bitmap)destination, image = this;
             Graphics gr = Graphics.FromImage(bitmap);
-            gr.DrawImage(this, new Rectangle(targetLocation.X, targetLocation.Y,
+            gr.DrawImage(image, new Rectangle(targetLocation.X, targetLocation.Y,
                 targetLocation.Width, targetLocation.Height), new Rectangle(
                 sourceLocation.X, sourceLocation.Y, sourceLocation.Width, sourceLocation.Height),
                 GraphicsUnit.Pixel);
             gr.Dispose();
             destination.Set((Picture)bitmap);
+            image.Dispose();
+            bitmap.Dispose();
         }
     }
 }

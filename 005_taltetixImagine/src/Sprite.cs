@@ -342,7 +342,7 @@ namespace taltetix.Imagine
             {
                 animation.Frames.AddRange(animation.Frames.ToArray().Reverse());
             }
-            if (autodetectTransparency)
+            if (autodetectTransparency && animation.FrameCount > 0)
                 animation.Transparency = animation.CurrentFrame.ColorPoints[0, 0];
             return animation;
         }
@@ -382,7 +382,7 @@ namespace taltetix.Imagine
         /// <param name="y">Y-coordinate</param>
         public virtual void DrawTo(Picture frame, Picture destination, int x, int y)
         {
-            CurrentFrame.DrawTo(destination, x, y, Transparency);
+            frame.DrawTo(destination, x, y, Transparency);
         }
         /// <summary>
         /// Draw this sprite to destination

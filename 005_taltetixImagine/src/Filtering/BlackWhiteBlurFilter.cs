@@ -80,8 +80,8 @@ namespace taltetix.Imagine.Filtering
             //rest
             sx = sx == 0 ? 1 : sx;
             sy = sy == 0 ? 1 : sy;
-            fx = picture.Width - 2;
-            fy = picture.Height - 2;
+            fx = fx == picture.Width ? fx - 1 : fx;
+            fy = fy == picture.Height ? fy - 1 : fy;
             for (x = sx; x < fx; x++)
                 for (y = sy; y < fy; y++)
                     picture.ColorPoints[x, y] = GetMostIntensiveColor(cache[x, y],
