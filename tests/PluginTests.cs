@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using AsideBarPlugins;
 using AsideBarPluginsAPI;
@@ -175,6 +176,7 @@ namespace AsideBar.Tests
 			Host.Serve("/images/charts/Top10APIsAlltime.png", Host.Png(chart));
 			var paintbox = Host.Paintbox();
 			var apis = Host.Start<ProgrammableWebApisPlugin>(paintbox);
+			apis.Initialize(paintbox, Theme.Default, Host.Font); // again, as after a change of theme
 			apis.Draw(paintbox, Theme.Default, Host.Font);
 			Host.WaitFor(() => paintbox.Image != null && paintbox.Image.Width == 4
 				&& ((Bitmap)paintbox.Image).GetPixel(0, 0).ToArgb() == Theme.Default.clBorder.ARGB);
@@ -196,7 +198,7 @@ namespace AsideBar.Tests
 			rss.Url = url;
 			rss.Draw(paintbox, Theme.Default, Host.Font);
 			Host.WaitFor(() => paintbox.Image != old);
-			return paintbox.Image;
+			return (Image)paintbox.Image.Clone();
 		}
 
 		[Fact]
@@ -214,12 +216,21 @@ namespace AsideBar.Tests
 				Assert.False(Host.Same(error, Show(rss, Host.Url + "/feed.rss")));
 				Assert.Contains(Host.Get<string>(rss, "Link"), new[] { "http://news.test/1", "http://news.test/2" });
 			}
+
+			// a Draw while the last download runs waits for the next; Initialize again leaves no disposed picture to paint
+			var paintbox = Host.Get<PictureBox>(rss, "OriginPaintbox");
+			rss.Draw(paintbox, Theme.Default, Host.Font);
+			rss.Draw(paintbox, Theme.Default, Host.Font);
+			rss.Initialize(paintbox, Theme.Default, Host.Font);
+			paintbox.DrawToBitmap(new Bitmap(paintbox.Width, paintbox.Height), paintbox.ClientRectangle);
+			Host.WaitFor(() => !Host.Get<WebClient>(rss, "net").IsBusy);
 		}
 
 		[Theory]
 		[InlineData(" www.onliner.by/rss/news.rss/ ", "http://www.onliner.by/rss/news.rss")]
 		[InlineData("https://news.test/feed:", "https://news.test/feed")]
 		[InlineData("  ", "http://www.onliner.by/rss/news.rss")]
+		[InlineData("my feed", "http://my feed")]
 		public void TheSettingsFormTidiesTheUrl(string typed, string kept)
 		{
 			var rss = Host.Start<RssNewsPlugin>();
@@ -236,6 +247,18 @@ namespace AsideBar.Tests
 
 	public class SlideShowTests
 	{
+		// counts the pictures that it is asked to show
+		public class Counting : SlideShowPlugin
+		{
+			public int Draws;
+
+			public override void Draw(PictureBox paintbox, Theme theme, Font font)
+			{
+				Draws++;
+				base.Draw(paintbox, theme, font);
+			}
+		}
+
 		[Fact]
 		public void ShowsAPictureOfTheFolderTreeAndKeepsOnlyAFolderThatExists()
 		{
@@ -243,7 +266,7 @@ namespace AsideBar.Tests
 			Directory.CreateDirectory(Path.Combine(folder, "sub", "deeper"));
 			foreach (var name in new[] { "a.png", "sub/b.jpg", "sub/deeper/c.bmp", "d.gif", "notes.txt" })
 				File.WriteAllBytes(Path.Combine(folder, name), Host.Png(new Bitmap(4, 2)));
-			var show = new SlideShowPlugin { Folder = folder };
+			var show = new Counting { Folder = folder };
 			var paintbox = Host.Paintbox();
 			show.Initialize(paintbox, Theme.Default, Host.Font);
 
@@ -258,19 +281,42 @@ namespace AsideBar.Tests
 				Host.Get<ComboBox>(show, "tbDirectory").Text = typed;
 				Host.Get<Form>(show, "configForm").Controls.OfType<Button>().Single().PerformClick();
 			}
-			Assert.Equal(Path.Combine(folder, "sub"), new SlideShowPlugin().Folder);
+			Assert.Equal(Path.Combine(folder, "sub"), new Counting().Folder);
+
+			// started again by the settings form, it still shows one other picture for a middle click
+			Host.WaitFor(() => paintbox.Image != null && paintbox.Image != paintbox.InitialImage);
+			int draws = show.Draws;
+			typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(paintbox, new object[] { new MouseEventArgs(MouseButtons.Middle, 1, 0, 0, 0) });
+			Assert.Equal(draws + 1, show.Draws);
 		}
 	}
 
 	public class WMPBridgeTests
 	{
+		// counts the commands that would go to the player
+		public class Counting : WMPBridgePlugin
+		{
+			public int Sent;
+
+			public override void SendCommandToWMP(int command)
+			{
+				Sent++;
+			}
+		}
+
 		[Fact]
-		public void ShowsItsSevenButtonsWhilePlayerRuns()
+		public void ShowsItsSevenButtonsWhilePlayerRunsAndStepsTheVolumeOncePerNotch()
 		{
 			var paintbox = Host.Paintbox();
-			var bridge = Host.Start<WMPBridgePlugin>(paintbox);
+			var bridge = Host.Start<Counting>(paintbox);
 			Assert.Equal(7, paintbox.Controls.OfType<PictureBox>().Count());
 			Assert.All(paintbox.Controls.OfType<PictureBox>(), button => Assert.True(paintbox.ClientRectangle.Contains(button.Bounds)));
+
+			var notch = new HandledMouseEventArgs(MouseButtons.None, 0, 0, 0, SystemInformation.MouseWheelScrollDelta);
+			typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(paintbox.Controls[5], new object[] { notch });
+			Assert.Equal(1, bridge.Sent);
+			Assert.True(notch.Handled); // the bar under the button takes it no further
 
 			string player = Path.Combine(Host.Temp, "wmplayer");
 			File.Copy("/bin/sleep", player, true);

@@ -111,6 +111,7 @@ namespace AsideBarPlugins
             penText.Dispose();
             penEdge.Dispose();
             g.Flush();
+            g.Dispose();
             if (paintbox.Image != null)
                 paintbox.Image.Dispose();
             paintbox.Height = bmp.Height;

@@ -162,7 +162,16 @@ namespace AsideBarPlugins
 					var rect = new Rectangle(2, top + (font.Height - 10) / 2 - 1, 10, 10);
 
 					gx.SmoothingMode = SmoothingMode.AntiAlias;
-					gx.FillEllipse(GetPriorityBrush(theme, process.PriorityClass, rect), rect);
+					try
+					{
+						gx.FillEllipse(GetPriorityBrush(theme, process.PriorityClass, rect), rect);
+					}
+					catch (Win32Exception)
+					{
+					}
+					catch (InvalidOperationException)
+					{
+					}
 					gx.SmoothingMode = SmoothingMode.Default;
 				}
 
@@ -351,7 +360,7 @@ namespace AsideBarPlugins
 					break;
 			}
 
-			long val = col.ARGB * bounds.X * bounds.Y;
+			long val = (long)col.ARGB * bounds.X * bounds.Y;
 
 			if (BrushCache.ContainsKey(val)) return BrushCache[val];
 

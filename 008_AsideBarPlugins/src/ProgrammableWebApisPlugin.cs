@@ -44,6 +44,10 @@ namespace AsideBarPlugins
             {
                 paintbox.Image.Dispose();
             } // if
+            if (ErrorImage != null)
+            {
+                ErrorImage.Dispose();
+            } // if
 
             paintbox.Height = (int)(paintbox.Width * 0.5);
             paintbox.SizeMode = PictureBoxSizeMode.Zoom;
@@ -59,6 +63,7 @@ namespace AsideBarPlugins
             gr.Dispose();
 
             paintbox.InitialImage = paintbox.ErrorImage = ErrorImage;
+            paintbox.LoadCompleted -= paintbox_LoadCompleted;
             paintbox.LoadCompleted += paintbox_LoadCompleted;
         } // Initialize
 

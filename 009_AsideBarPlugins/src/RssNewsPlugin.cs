@@ -82,16 +82,20 @@ namespace AsideBarPlugins
             if (paintbox.Image != null)
             {
                 paintbox.Image.Dispose();
+                paintbox.Image = null;
             }
 
             paintbox.Height = (font.Height + 2 + 2) * 5;
 
+            paintbox.MouseClick -= new MouseEventHandler(paintbox_Click);
             paintbox.MouseClick += new MouseEventHandler(paintbox_Click);
         }
 
         public override void Draw(PictureBox paintbox, Theme theme, Font font)
         {
-            net.DownloadStringAsync(new Uri(Url), this);
+            Uri uri;
+            if (!net.IsBusy && Uri.TryCreate(Url, UriKind.Absolute, out uri))
+                net.DownloadStringAsync(uri, this);
         }
 
         #endregion Public methods
@@ -136,6 +140,8 @@ namespace AsideBarPlugins
                 brBackground.Dispose();
                 gr.Dispose();
 
+                if (OriginPaintbox.Image != null)
+                    OriginPaintbox.Image.Dispose();
                 OriginPaintbox.Image = image;
             }
         }
@@ -262,7 +268,7 @@ namespace AsideBarPlugins
 
             Url = tb;
 
-            net.DownloadStringAsync(new Uri(Url), this);
+            Redraw();
 
             configForm.Close();
             configForm.Dispose();

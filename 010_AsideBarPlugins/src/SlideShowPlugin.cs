@@ -61,7 +61,9 @@ namespace AsideBarPlugins
             OriginFont = font;
             paintbox.SizeMode = PictureBoxSizeMode.Zoom;
             paintbox.BackColor = (Color)theme.clBorder;
+            paintbox.MouseClick -= paintbox_MouseClick;
             paintbox.MouseClick += paintbox_MouseClick;
+            paintbox.LoadCompleted -= paintbox_LoadCompleted;
             paintbox.LoadCompleted += paintbox_LoadCompleted;
             Draw(paintbox, theme, font);
             try
@@ -115,6 +117,8 @@ namespace AsideBarPlugins
 
         protected virtual void paintbox_LoadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+                return;
             var img = OriginPaintbox.Image;
             OriginPaintbox.Height = (int)(OriginPaintbox.Width * ((double)img.Height / img.Width));
         }

@@ -70,6 +70,7 @@ namespace AsideBarPlugins
                 }
             }    
             brush.Dispose();        
+            pen.Dispose();
             g.Dispose();
         }
 
@@ -238,7 +239,7 @@ namespace AsideBarPlugins
         protected virtual void OnMouseWheel(object sender, MouseEventArgs e)
         {
             bool dir = e.Delta > 0;
-            int delta = Math.Abs(e.Delta);
+            int delta = Math.Abs(e.Delta) / SystemInformation.MouseWheelScrollDelta;
             for (int i = 0; i < delta; i++)
             {
                 if (dir)                
@@ -246,6 +247,7 @@ namespace AsideBarPlugins
                 else
                     WMP_VolumeDown(sender, e);
             }
+            if (e is HandledMouseEventArgs) ((HandledMouseEventArgs)e).Handled = true;
         }
 
         public override void Initialize(PictureBox paintbox, Theme theme, Font font)

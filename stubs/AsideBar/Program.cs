@@ -99,7 +99,7 @@ namespace AsideBar
 		}
 	}
 
-	// Windows sends the mouse wheel to the control under the pointer and then to its parents, as the plugins expect;
+	// Windows sends the mouse wheel to the control under the pointer and then, until a handler marks it handled, to its parents, as the plugins expect;
 	// Mono sends it to the form
 	class WheelUnderPointer : IMessageFilter
 	{
@@ -114,8 +114,8 @@ namespace AsideBar
 			while ((child = child.GetChildAtPoint(child.PointToClient(Cursor.Position))) != null)
 				target = child;
 			var position = target.PointToClient(Cursor.Position);
-			var e = new MouseEventArgs(MouseButtons.None, 0, position.X, position.Y, (short)((long)m.WParam >> 16));
-			for (; target != null; target = target.Parent)
+			var e = new HandledMouseEventArgs(MouseButtons.None, 0, position.X, position.Y, (short)((long)m.WParam >> 16));
+			for (; target != null && !e.Handled; target = target.Parent)
 				OnMouseWheel.Invoke(target, new object[] { e });
 			return true;
 		}
