@@ -240,11 +240,11 @@ namespace taltetix.Imagine
         /// <param name="location">Location</param>
         public virtual void DrawTo(Picture destination, Area location)
         {
-            Bitmap bitmap = (Bitmap)destination, image = this;
+            Bitmap bitmap = destination, image = this;
             Graphics gr = Graphics.FromImage(bitmap);
             gr.DrawImage(image, location.X, location.Y, location.Width, location.Height);
             gr.Dispose();
-            destination.Set((Picture)bitmap);
+            destination.Set(bitmap);
             image.Dispose();
             bitmap.Dispose();
         }
@@ -256,14 +256,14 @@ namespace taltetix.Imagine
         /// <param name="sourceLocation">Source location</param>
         public virtual void DrawTo(Picture destination, Area targetLocation, Area sourceLocation)
         {
-            Bitmap bitmap = (Bitmap)destination, image = this;
+            Bitmap bitmap = destination, image = this;
             Graphics gr = Graphics.FromImage(bitmap);
             gr.DrawImage(image, new Rectangle(targetLocation.X, targetLocation.Y,
                 targetLocation.Width, targetLocation.Height), new Rectangle(
                 sourceLocation.X, sourceLocation.Y, sourceLocation.Width, sourceLocation.Height),
                 GraphicsUnit.Pixel);
             gr.Dispose();
-            destination.Set((Picture)bitmap);
+            destination.Set(bitmap);
             image.Dispose();
             bitmap.Dispose();
         }

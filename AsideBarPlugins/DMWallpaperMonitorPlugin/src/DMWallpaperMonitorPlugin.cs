@@ -73,7 +73,7 @@ namespace AsideBarPlugins
 						img.BackColor = theme.clBorder;
 
 						Rectangle screenSize = Screen.PrimaryScreen.Bounds;
-						img.Height = (int)((double)paintbox.Width * (screenSize.Height / (double)screenSize.Width)) + 1;
+						img.Height = (int)(paintbox.Width * (screenSize.Height / (double)screenSize.Width)) + 1;
 						paintbox.Height = header.Height + img.Height;
 
 						paintbox.Controls.Add(img);

@@ -140,10 +140,10 @@ namespace AsideBarPlugins
 			var gx = Graphics.FromImage(img);
 			gx.FillRectangle(Brushes.Transparent, paintbox.Bounds);
 
-			var borderBrush = new SolidBrush((System.Drawing.Color)theme.clBorder);
-			var textBrush = new SolidBrush((System.Drawing.Color)theme.clText);
-			var memBrush = new SolidBrush((System.Drawing.Color)theCLMemory);
-			var diskBrush = new SolidBrush((System.Drawing.Color)theCLDisk);
+			var borderBrush = new SolidBrush(theme.clBorder);
+			var textBrush = new SolidBrush(theme.clText);
+			var memBrush = new SolidBrush(theCLMemory);
+			var diskBrush = new SolidBrush(theCLDisk);
 
 			var processes = new List<Process>(System.Diagnostics.Process.GetProcesses());
 			processes.Sort(delegate(Process p1, Process p2) { return p2.WorkingSet64.CompareTo(p1.WorkingSet64); });
@@ -339,24 +339,24 @@ namespace AsideBarPlugins
 
 		private Brush GetPriorityBrush(Theme theme, ProcessPriorityClass priority, Rectangle bounds)
 		{
-			taltetix.Imagine.Color col = (taltetix.Imagine.Color)System.Drawing.Color.DodgerBlue;
+			taltetix.Imagine.Color col = System.Drawing.Color.DodgerBlue;
 
 			switch (priority)
 			{
 				case ProcessPriorityClass.Idle:
-					col = (taltetix.Imagine.Color)System.Drawing.Color.LightGreen;
+					col = System.Drawing.Color.LightGreen;
 					break;
 				case ProcessPriorityClass.BelowNormal:
-					col = (taltetix.Imagine.Color)System.Drawing.Color.Lime;
+					col = System.Drawing.Color.Lime;
 					break;
 				case ProcessPriorityClass.AboveNormal:
-					col = (taltetix.Imagine.Color)System.Drawing.Color.Orange;
+					col = System.Drawing.Color.Orange;
 					break;
 				case ProcessPriorityClass.High:
-					col = (taltetix.Imagine.Color)System.Drawing.Color.OrangeRed;
+					col = System.Drawing.Color.OrangeRed;
 					break;
 				case ProcessPriorityClass.RealTime:
-					col = (taltetix.Imagine.Color)System.Drawing.Color.Red;
+					col = System.Drawing.Color.Red;
 					break;
 			}
 
@@ -364,7 +364,7 @@ namespace AsideBarPlugins
 
 			if (BrushCache.ContainsKey(val)) return BrushCache[val];
 
-			Brush brush = new LinearGradientBrush(bounds, (System.Drawing.Color)theme.clGradient1, (System.Drawing.Color)col, LinearGradientMode.ForwardDiagonal);
+			Brush brush = new LinearGradientBrush(bounds, theme.clGradient1, col, LinearGradientMode.ForwardDiagonal);
 			BrushCache.Add(val, brush);
 			return brush;
 		}

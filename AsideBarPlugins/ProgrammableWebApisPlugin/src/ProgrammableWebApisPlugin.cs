@@ -54,8 +54,8 @@ namespace AsideBarPlugins
 
             ErrorImage = new Bitmap(paintbox.Width, paintbox.Height);
             Graphics gr = Graphics.FromImage(ErrorImage);
-            Brush bg = new SolidBrush((System.Drawing.Color)theme.clBorder);
-            Brush bs = new SolidBrush((System.Drawing.Color)theme.clText);
+            Brush bg = new SolidBrush(theme.clBorder);
+            Brush bs = new SolidBrush(theme.clText);
             gr.FillRectangle(bg, 0, 0, ErrorImage.Width, ErrorImage.Height);
             gr.DrawString(Strings.Error, OriginFont, bs, new RectangleF(0, 0, ErrorImage.Width, ErrorImage.Height));
             bs.Dispose();
@@ -77,7 +77,7 @@ namespace AsideBarPlugins
         {
             try
             {
-                Picture pic = (Picture)OriginPaintbox.Image;
+                Picture pic = OriginPaintbox.Image;
                 for (int y = 0; y < pic.Height; y++)
                 {
                     for (int x = 0; x < pic.Width; x++)
@@ -85,12 +85,12 @@ namespace AsideBarPlugins
                         int c = ~(pic.ColorPoints[x, y].ARGB & 0xFFFFFF);
                         if (c == taltetix.Imagine.Color.Black.ARGB)
                         {
-                            c = (int)OriginTheme.clBorder;
+                            c = OriginTheme.clBorder;
                         } // if
                         pic.ColorPoints[x, y].ARGB = c;
                     } // for x
                 } // for y
-                OriginPaintbox.Image = (Image)pic;
+                OriginPaintbox.Image = pic;
             }
             catch
             {

@@ -60,7 +60,7 @@ namespace AsideBarPlugins
             OriginTheme = theme;
             OriginFont = font;
             paintbox.SizeMode = PictureBoxSizeMode.Zoom;
-            paintbox.BackColor = (Color)theme.clBorder;
+            paintbox.BackColor = theme.clBorder;
             paintbox.MouseClick -= paintbox_MouseClick;
             paintbox.MouseClick += paintbox_MouseClick;
             paintbox.LoadCompleted -= paintbox_LoadCompleted;

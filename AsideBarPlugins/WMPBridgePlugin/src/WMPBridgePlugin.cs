@@ -49,8 +49,8 @@ namespace AsideBarPlugins
         {
             Graphics g = Graphics.FromImage(pbButton.Image);
             g.SmoothingMode = SmoothingMode.AntiAlias;
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, theme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, theme.clText));            
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, theme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, theme.clText));            
             if (fillEllipse)
             {
                 if (fill) g.FillEllipse(brush, 0, 0, pbButton.Image.Width, pbButton.Image.Height);
@@ -86,8 +86,8 @@ namespace AsideBarPlugins
 
         protected virtual PictureBox GetStopButton(PictureBox paintbox, bool fillEllipse)
         {
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, OriginTheme.clText));
             PictureBox pic = CreateButton(new Size(48, 32), WMP_Stop, false, true, fillEllipse);
             pic.Left = 0;
             pic.Top = paintbox.Height - pic.Height - 8;
@@ -103,8 +103,8 @@ namespace AsideBarPlugins
 
         protected virtual PictureBox GetPlayButton(PictureBox paintbox, bool fillEllipse)
         {
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, OriginTheme.clText));
             PictureBox pic = CreateButton(new Size(48, 48), WMP_Play, false, true, fillEllipse);
             pic.Left = (paintbox.Width - pic.Width) / 2;
             pic.Top = paintbox.Height - pic.Height;
@@ -120,8 +120,8 @@ namespace AsideBarPlugins
 
         protected virtual PictureBox GetPrevButton(PictureBox paintbox, bool fillEllipse)
         {
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, OriginTheme.clText));
             PictureBox pic = CreateButton(new Size(28, 32), WMP_Prev, false, false, fillEllipse);
             pic.Left = 48;
             pic.Top = paintbox.Height - pic.Height - 8;
@@ -139,8 +139,8 @@ namespace AsideBarPlugins
 
         protected virtual PictureBox GetNextButton(PictureBox paintbox, bool fillEllipse)
         {
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, OriginTheme.clText));
             PictureBox pic = CreateButton(new Size(28, 32), WMP_Next, false, false, fillEllipse);
             pic.Left = 125;
             pic.Top = paintbox.Height - pic.Height - 8;
@@ -158,8 +158,8 @@ namespace AsideBarPlugins
 
         protected virtual PictureBox GetMuteButton(PictureBox paintbox, bool fillEllipse)
         {
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, OriginTheme.clText));
             PictureBox pic = CreateButton(new Size(36, 32), WMP_Mute, false, true, fillEllipse);
             pic.Left = paintbox.Width - pic.Width - 12;
             pic.Top = paintbox.Height - pic.Height - 8;
@@ -176,8 +176,8 @@ namespace AsideBarPlugins
 
         protected virtual PictureBox GetVolUpButton(PictureBox paintbox, bool fillEllipse)
         {
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, OriginTheme.clText));
             PictureBox pic = CreateButton(new Size(12, 16), WMP_VolumeUp, false, true, fillEllipse);
             pic.Left = paintbox.Width - pic.Width;
             pic.Top = paintbox.Height - pic.Height * 2 - 8;
@@ -194,8 +194,8 @@ namespace AsideBarPlugins
 
         protected virtual PictureBox GetVolDownButton(PictureBox paintbox, bool fillEllipse)
         {
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
-            Brush brush = new SolidBrush((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Brush brush = new SolidBrush(Imagine.Color.FromArgb(64, OriginTheme.clText));
             PictureBox pic = CreateButton(new Size(12, 16), WMP_VolumeDown, false, true, fillEllipse);
             pic.Left = paintbox.Width - pic.Width;
             pic.Top = paintbox.Height - pic.Height - 8;
@@ -214,7 +214,7 @@ namespace AsideBarPlugins
         {
             Graphics g = Graphics.FromImage(OriginPaintbox.Image);
             g.SmoothingMode = SmoothingMode.AntiAlias;
-            Pen pen = new Pen((System.Drawing.Color)Imagine.Color.FromArgb(64, OriginTheme.clText));
+            Pen pen = new Pen(Imagine.Color.FromArgb(64, OriginTheme.clText));
             for (int i = 0; i < 2; i++)
             {
                 g.DrawLine(pen, new Point(48, OriginPaintbox.Height - 40), new Point(98, OriginPaintbox.Height - 48));
