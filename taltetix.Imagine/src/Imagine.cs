@@ -470,7 +470,7 @@ namespace taltetix.Imagine
 					foreach (var noiseArea in areas)
 						if ((noiseArea.Count / maxCount) <= ReplaceThreshold)
 						{
-							var tmp = new List<Color>();
+							var nearColors = new List<Color>();
 
 							foreach (Point point in noiseArea)
 							{
@@ -483,46 +483,46 @@ namespace taltetix.Imagine
 								if (iy >= sy)
 								{
 									if ((ix >= sx) && (colors[ix, iy].ARGB != colorToReplaceARGB))
-										tmp.Add(colors[ix, iy]);
+										nearColors.Add(colors[ix, iy]);
 
 									ix = point.X;
 									if (colors[ix, iy].ARGB != colorToReplaceARGB)
-										tmp.Add(colors[ix, iy]);
+										nearColors.Add(colors[ix, iy]);
 
 									ix = point.X + 1;
 									if ((ix < fx) && (colors[ix, iy].ARGB != colorToReplaceARGB))
-										tmp.Add(colors[ix, iy]);
+										nearColors.Add(colors[ix, iy]);
 								}
 
 								ix = point.X - 1;
 								iy = point.Y;
 								if ((ix >= sx) && (colors[ix, iy].ARGB != colorToReplaceARGB))
-									tmp.Add(colors[ix, iy]);
+									nearColors.Add(colors[ix, iy]);
 
 								ix = point.X + 1;
 								if ((ix < fx) && (colors[ix, iy].ARGB != colorToReplaceARGB))
-									tmp.Add(colors[ix, iy]);
+									nearColors.Add(colors[ix, iy]);
 
 								ix = point.X - 1;
 								iy = point.Y + 1;
 								if (iy < fy)
 								{
 									if ((ix >= sx) && (colors[ix, iy].ARGB != colorToReplaceARGB))
-										tmp.Add(colors[ix, iy]);
+										nearColors.Add(colors[ix, iy]);
 
 									ix = point.X;
 									if (colors[ix, iy].ARGB != colorToReplaceARGB)
-										tmp.Add(colors[ix, iy]);
+										nearColors.Add(colors[ix, iy]);
 
 									ix = point.X + 1;
 									if ((ix < fx) && (colors[ix, iy].ARGB != colorToReplaceARGB))
-										tmp.Add(colors[ix, iy]);
+										nearColors.Add(colors[ix, iy]);
 								}
 
-								if (tmp.Count > 0)
+								if (nearColors.Count > 0)
 								{
-									picture.ColorPoints[point.X, point.Y] = Color.GetMiddleColor(tmp);
-									tmp.Clear();
+									picture.ColorPoints[point.X, point.Y] = Color.GetMiddleColor(nearColors);
+									nearColors.Clear();
 								}
 							}
 						}

@@ -49,13 +49,13 @@ namespace taltetix.Imagine
             ColorPoints = new Color[Width, Height];
 
             Rectangle rect = new Rectangle(0, 0, Width, Height);
-            System.Drawing.Imaging.BitmapData part1 = image.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            System.Drawing.Imaging.BitmapData bitmapData = image.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 
             int[] array = new int[Width * Height];
 
             long offset = 0;
 
-            System.Runtime.InteropServices.Marshal.Copy(part1.Scan0, array, 0, Width * Height);
+            System.Runtime.InteropServices.Marshal.Copy(bitmapData.Scan0, array, 0, Width * Height);
             for (int y = 0; y < Height; y++)
             {
                 for (int x = 0; x < Width; x++)
@@ -63,7 +63,7 @@ namespace taltetix.Imagine
                     colorPoints[x, y].ARGB = array[offset++];
                 }
             }
-            image.UnlockBits(part1);
+            image.UnlockBits(bitmapData);
         }
         /// <summary>
         /// Create new picture instance from an array of color
@@ -125,7 +125,7 @@ namespace taltetix.Imagine
             Bitmap image = new Bitmap(Width, Height);
 
             Rectangle rect = new Rectangle(0, 0, Width, Height);
-            System.Drawing.Imaging.BitmapData part1 = image.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            System.Drawing.Imaging.BitmapData bitmapData = image.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 
             int[] array = new int[Width * Height];
 
@@ -139,8 +139,8 @@ namespace taltetix.Imagine
                 }
             }
 
-            System.Runtime.InteropServices.Marshal.Copy(array, 0, part1.Scan0, array.Length);
-            image.UnlockBits(part1);
+            System.Runtime.InteropServices.Marshal.Copy(array, 0, bitmapData.Scan0, array.Length);
+            image.UnlockBits(bitmapData);
 
             return image;
         }

@@ -20,7 +20,7 @@ namespace AsideBarPlugins
 
 		public FastFlipPlugin() : base()
 		{
-			net.DownloadStringCompleted += net_DownloadDataCompleted;
+			net.DownloadStringCompleted += net_DownloadStringCompleted;
 		}
 
 		#region Public Properties
@@ -121,7 +121,7 @@ namespace AsideBarPlugins
 		/// <summary>Changes the bitmap.</summary>
 		/// <param name="sender">The sender.</param>
 		/// <param name="e">The <see cref="System.Net.DownloadStringCompletedEventArgs" /> instance containing the event data.</param>
-		protected virtual void net_DownloadDataCompleted(object sender, DownloadStringCompletedEventArgs e)
+		protected virtual void net_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
 		{
 			try
 			{

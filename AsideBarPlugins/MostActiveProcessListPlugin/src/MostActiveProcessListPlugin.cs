@@ -133,8 +133,8 @@ namespace AsideBarPlugins
 		{
 			Initialize(paintbox, theme, font);
 
-			var theCLMemory = theme.clGradientMemory.ARGB == theme.clBorder.ARGB ? theme.clBack : theme.clGradientMemory;
-			var theCLDisk = theme.clGradientDisk.ARGB == theme.clBorder.ARGB ? theme.clBack : theme.clGradientDisk;
+			var memoryColor = theme.clGradientMemory.ARGB == theme.clBorder.ARGB ? theme.clBack : theme.clGradientMemory;
+			var diskColor = theme.clGradientDisk.ARGB == theme.clBorder.ARGB ? theme.clBack : theme.clGradientDisk;
 
 			var img = paintbox.Image;
 			var gx = Graphics.FromImage(img);
@@ -142,8 +142,8 @@ namespace AsideBarPlugins
 
 			var borderBrush = new SolidBrush(theme.clBorder);
 			var textBrush = new SolidBrush(theme.clText);
-			var memBrush = new SolidBrush(theCLMemory);
-			var diskBrush = new SolidBrush(theCLDisk);
+			var memBrush = new SolidBrush(memoryColor);
+			var diskBrush = new SolidBrush(diskColor);
 
 			var processes = new List<Process>(System.Diagnostics.Process.GetProcesses());
 			processes.Sort(delegate(Process p1, Process p2) { return p2.WorkingSet64.CompareTo(p1.WorkingSet64); });

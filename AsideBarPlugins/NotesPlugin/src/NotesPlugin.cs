@@ -61,7 +61,7 @@ namespace AsideBarPlugins
 			Textbox.ForeColor = theme.clText;
 			Textbox.Text = Text;
 			Textbox.TextChanged += Textbox_TextChanged;
-			Textbox.MouseDown += Textbox_MouseClick;
+			Textbox.MouseDown += Textbox_MouseDown;
 
 			try
 			{
@@ -91,7 +91,7 @@ namespace AsideBarPlugins
 			Text = Textbox.Text;
 		}
 
-		protected virtual void Textbox_MouseClick(object sender, MouseEventArgs e)
+		protected virtual void Textbox_MouseDown(object sender, MouseEventArgs e)
 		{
 			if (e.Button == MouseButtons.Right)
 			{

@@ -64,7 +64,7 @@ namespace AsideBarPlugins
 
         public RssNewsPlugin()
         {
-            net.DownloadStringCompleted += new DownloadStringCompletedEventHandler(net_DownloadDataCompleted);
+            net.DownloadStringCompleted += new DownloadStringCompletedEventHandler(net_DownloadStringCompleted);
         }
 
         #endregion Constructors
@@ -102,7 +102,7 @@ namespace AsideBarPlugins
 
         #region Protected methods
 
-        protected virtual void net_DownloadDataCompleted(object sender, DownloadStringCompletedEventArgs e)
+        protected virtual void net_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             var image = new Bitmap(OriginPaintbox.Width, OriginPaintbox.Height);
             var gr = Graphics.FromImage(image);
@@ -148,9 +148,7 @@ namespace AsideBarPlugins
 
         protected virtual void paintbox_Click(object sender, MouseEventArgs e)
         {
-            var mbtn = e.Button;
-
-            if (mbtn != MouseButtons.Left)
+            if (e.Button != MouseButtons.Left)
             {
                 return;
             }
@@ -190,11 +188,11 @@ namespace AsideBarPlugins
             cf.Top = OriginPaintbox.Parent.Top + OriginPaintbox.Top;
             cf.TopMost = true;
 
-            var b = new Button();
-            b.Click += new EventHandler(configForm_Close);
-            b.Dock = DockStyle.Bottom;
-            b.Text = Resources.Strings.Close;
-            cf.Controls.Add(b);
+            var btnClose = new Button();
+            btnClose.Click += new EventHandler(configForm_Close);
+            btnClose.Dock = DockStyle.Bottom;
+            btnClose.Text = Resources.Strings.Close;
+            cf.Controls.Add(btnClose);
 
             tbUrl = new TextBox();
             tbUrl.Dock = DockStyle.Top;
@@ -246,9 +244,9 @@ namespace AsideBarPlugins
             lblTime.Text = Resources.Strings.SetUpdateIntervalC;
             cf.Controls.Add(lblTime);
 
-            if (tbUrl.Bottom > b.Top)
+            if (tbUrl.Bottom > btnClose.Top)
             {
-                cf.Height = lblTime.Height + ddlTime.Height + lbUrl.Height + tbUrl.Height + b.Height + (cf.IsGlassEnabled ? 28 : 8);
+                cf.Height = lblTime.Height + ddlTime.Height + lbUrl.Height + tbUrl.Height + btnClose.Height + (cf.IsGlassEnabled ? 28 : 8);
             }
 
             cf.Show();
@@ -259,14 +257,14 @@ namespace AsideBarPlugins
             tbUrl.Text = tbUrl.Text.Trim();
             tbUrl.Text = tbUrl.Text.Trim(new []{ '/', ':' });
 
-            var tb = string.IsNullOrEmpty(tbUrl.Text) ? DefaultUrl : tbUrl.Text;
+            var url = string.IsNullOrEmpty(tbUrl.Text) ? DefaultUrl : tbUrl.Text;
 
-            if (!(tb.StartsWith("http://") || tb.StartsWith("https://") || tb.StartsWith("ftp://")))
+            if (!(url.StartsWith("http://") || url.StartsWith("https://") || url.StartsWith("ftp://")))
             {
-                tb = "http://" + tb;
+                url = "http://" + url;
             }
 
-            Url = tb;
+            Url = url;
 
             Redraw();
 

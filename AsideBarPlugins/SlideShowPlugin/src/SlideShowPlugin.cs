@@ -44,13 +44,13 @@ namespace AsideBarPlugins
             name = "Slide Show";
             descr = Resources.Strings.Description;
             rnd = new Random((int)(DateTime.Now.Ticks % int.MaxValue));
-            string tmp = Environment.GetFolderPath(Environment.SpecialFolder.System);
-            if (tmp.Length == 0)
+            string systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            if (systemFolder.Length == 0)
             {
                 DefaultFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
                 return;
             }
-            var dinfo = new DirectoryInfo(tmp);
+            var dinfo = new DirectoryInfo(systemFolder);
             DefaultFolder = Path.Combine(dinfo.Parent.FullName, @"Web\Wallpaper");
         }
 

@@ -239,8 +239,8 @@ namespace AsideBarPlugins
         protected virtual void OnMouseWheel(object sender, MouseEventArgs e)
         {
             bool dir = e.Delta > 0;
-            int delta = Math.Abs(e.Delta) / SystemInformation.MouseWheelScrollDelta;
-            for (int i = 0; i < delta; i++)
+            int notches = Math.Abs(e.Delta) / SystemInformation.MouseWheelScrollDelta;
+            for (int i = 0; i < notches; i++)
             {
                 if (dir)                
                     WMP_VolumeUp(sender, e);                
