@@ -197,8 +197,6 @@ namespace taltetix.Imagine
 
 				if ((x == 0) && (y == 0))
 				{
-					y = 0;
-					x = 0;
 					picture.ColorPoints[x, y] = Color.GetMiddleColor(colors[x, y], colors[x + 1, y], colors[x, y + 1], colors[x + 1, y + 1]);
 				}
 
@@ -206,8 +204,6 @@ namespace taltetix.Imagine
 
 				if ((x == (picture.Width - 1)) && (y == 0))
 				{
-					y = 0;
-					x = (picture.Width - 1);
 					picture.ColorPoints[x, y] = Color.GetMiddleColor(colors[x, y], colors[x - 1, y], colors[x, y + 1], colors[x - 1, y + 1]);
 				}
 
@@ -215,8 +211,6 @@ namespace taltetix.Imagine
 
 				if ((x == (picture.Width - 1)) && (y == (picture.Height - 1)))
 				{
-					y = (picture.Height - 1);
-					x = (picture.Width - 1);
 					picture.ColorPoints[x, y] = Color.GetMiddleColor(colors[x, y], colors[x - 1, y], colors[x, y - 1], colors[x - 1, y - 1]);
 				}
 
@@ -224,8 +218,6 @@ namespace taltetix.Imagine
 
 				if ((x == 0) && (y == (picture.Height - 1)))
 				{
-					y = (picture.Height - 1);
-					x = 0;
 					picture.ColorPoints[x, y] = Color.GetMiddleColor(colors[x, y], colors[x + 1, y], colors[x, y - 1], colors[x + 1, y - 1]);
 				}
 
