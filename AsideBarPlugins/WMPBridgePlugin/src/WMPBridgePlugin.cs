@@ -247,7 +247,7 @@ namespace AsideBarPlugins
                 else
                     WMP_VolumeDown(sender, e);
             }
-            if (e is HandledMouseEventArgs) ((HandledMouseEventArgs)e).Handled = true;
+            if (e is HandledMouseEventArgs handled) handled.Handled = true;
         }
 
         public override void Initialize(PictureBox paintbox, Theme theme, Font font)
